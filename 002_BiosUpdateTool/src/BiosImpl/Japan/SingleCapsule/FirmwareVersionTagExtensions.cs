@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using BiosUpdateTool.SingleCapsule;
+
+namespace BiosUpdateTool.BiosImpl.Japan.SingleCapsule
+{
+    internal static class FirmwareVersionTagExtensions
+    {
+        public static bool IsBiosFirmware(this FirmwareVersionTag tag)
+        {
+            return IsBiosFirmware(tag.Name);
+        }
+
+        public static bool IsBiosFirmware(this string firmwareName)
+        {
+            return firmwareName == "BIOS";
+        }
+
+        public static bool IsEcFirmware(this FirmwareVersionTag tag)
+        {
+            return IsEcFirmware(tag.Name);
+        }
+
+        public static bool IsEcFirmware(this string firmwareName)
+        {
+            return firmwareName == "EC";
+        }
+
+        /// <summary>
+        /// Validates one tag. BIOS and EC versions must match the given regex patterns; any other
+        /// firmware must parse as a System.Version. On failure it throws InvalidDataException.
+        /// </summary>
+        public static void Check(this FirmwareVersionTag tag, string biosVersionPattern, string ecVersionPattern)
+        {
+            if (IsBiosFirmware(tag))
+            {
+                Regex biosVersionRegEx = new Regex(biosVersionPattern, RegexOptions.CultureInvariant);
+                if (!biosVersionRegEx.IsMatch(tag.Version))
+                {
+                    throw new InvalidDataException("The bios firmware of the ThinkPad System Firmware is inconsistent with the system.");
+                }
+            }
+            else if (IsEcFirmware(tag))
+            {
+                Regex ecVersionRegEx = new Regex(ecVersionPattern, RegexOptions.CultureInvariant);
+                if (!ecVersionRegEx.IsMatch(tag.Version))
+                {
+                    throw new InvalidDataException("The ec firmware of the ThinkPad System Firmware is inconsistent with the system.");
+                }
+            }
+            else
+            {
+                if (!Version.TryParse(tag.Version, out Version _))
+                {
+                    throw new InvalidDataException($"The {tag.Name} firmware version of the ThinkPad System Firmware is incorrect.");
+                }
+            }
+        }
+
+        /// <summary>
+        /// An empty installed version always means an update is needed.
+        /// </summary>
+        public static bool NeedUpdate(this FirmwareUpdateMessage firmwareUpdateMessage)
+        {
+            if (String.IsNullOrEmpty(firmwareUpdateMessage.InstalledVersion))
+            {
+                return true;
+            }
+
+            string firmwareName = firmwareUpdateMessage.FirmwareName;
+            if (firmwareName.IsBiosFirmware() || firmwareName.IsEcFirmware())
+            {
+                // Bios version: "Version": "01 1.33",
+                // Ec version: "Version": "EC_V1.06",
+
+                 byte majorVersion1 = (byte)firmwareUpdateMessage.NewVersion[5];
+                 // Only characters at index 5 and 6 are compared, so both strings need at least 7
+                 // characters; anything else is ignored.
+                 byte minorVersion1 = (byte)firmwareUpdateMessage.NewVersion[6];
+                 int installedVersion = JapanBios.Decode(majorVersion1) * 100 + JapanBios.Decode(minorVersion1);
+
+                 byte majorVersion2 = (byte)firmwareUpdateMessage.InstalledVersion[5];
+                 byte minorVersion2 = (byte)firmwareUpdateMessage.InstalledVersion[6];
+                 int newVersion = JapanBios.Decode(majorVersion2) * 100 + JapanBios.Decode(minorVersion2);
+
+                 return (installedVersion != newVersion);
+            }
+            else
+            {
+                // Version.Parse throws on malformed strings; these are expected to have passed
+                // Check already.
+                Version newVersion = Version.Parse(firmwareUpdateMessage.NewVersion);
+                Version installedVersion = Version.Parse(firmwareUpdateMessage.InstalledVersion);
+                return (newVersion != installedVersion);
+            }
+        }
+    }
+}
