@@ -4,7 +4,6 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 
-using WindowsHelper.Enums.MSI;
 using WindowsHelper.Enums.Power;
 using WindowsHelper.Enums.System;
 

@@ -49,7 +49,7 @@ namespace VeltaTro
 
             var baseDir = AppDomain.CurrentDomain.BaseDirectory;
 
-            if (!Windows.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator))
+            if (!WindowsHelper.Windows.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator))
             {
                 System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
                 startInfo.UseShellExecute = true;
@@ -262,8 +262,8 @@ namespace VeltaTro
             if (NeedReboot && !RT.NoReboot && !isReplaceDelayed)
             {
                 Environment.ExitCode = 0;
-                Windows.Exit(WindowsHelper.Enums.System.SystemShutdownType.Restart,
-                    WindowsHelper.Enums.System.SystemShutdownReason.Other);
+                WindowsHelper.Windows.Exit(WindowsHelper.Enums.System.SystemShutdownType.Reboot,
+                    WindowsHelper.Enums.System.SystemShutdownReason.MinorUpgrade);
             }
             else if (Environment.ExitCode == 0)
             {

@@ -202,7 +202,7 @@ namespace VeltaTro.ViewModel
                     // right away.
                     if (!isSingleCapsuleUpdate &&
                         (profile.IsUpdateSerialNumberSupported ||
-                         profile.MtmUpdateSpec.Ability != MtmAbility.Unavailable))
+                         profile.MtmUpdateSpec.Ability != MtmUpdatAbility.Unsupported))
                         SwitchIntoNewPage("SerialNumberAndMtmPage");
                     else
                         UpdateBiosAsync();

@@ -119,8 +119,8 @@ namespace VeltaTro.ViewModel.Pages
             var mtmUpdateSpec = toolProfile.MtmUpdateSpec;
 
             IsUpdateSerialNumberSupported = toolProfile.IsUpdateSerialNumberSupported;
-            IsUpdateMachineTypeSupported = mtmUpdateSpec.Ability == BiosUpdateTool.Enums.MtmUpdateAbility.MachineTypeWithModelNumber;
-            IsUpdateModelNumberSupported = mtmUpdateSpec.Ability != BiosUpdateTool.Enums.MtmUpdateAbility.NotUpdatable;
+            IsUpdateMachineTypeSupported = mtmUpdateSpec.Ability == BiosUpdateTool.MtmUpdatAbility.Full;
+            IsUpdateModelNumberSupported = mtmUpdateSpec.Ability != BiosUpdateTool.MtmUpdatAbility.Unsupported;
 
             SerialNumberLength = toolProfile.SerialNumberLength;
             MachineTypeLength = mtmUpdateSpec.MachineTypeLength;

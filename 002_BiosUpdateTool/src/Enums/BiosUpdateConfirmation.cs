@@ -1,0 +1,14 @@
+namespace BiosUpdateTool.Enums
+{
+    public enum BiosUpdateConfirmation
+    {
+        BiosRomIsSameAsFirmwareImageUnderFlashing,
+        BiosRomIsNewerThanFirmwareImageUnderFlashing,
+        CustomStartupImageFound,
+        CustomStartupImageApplied,
+        AcPowerAttachedAndSystemBatteryIsNotChargedEnough,
+        CheckingBeforeUpdatingBackup,
+        CheckingBeforeUpdatingMain,
+        StartupNoneOptionShouldBeConfigured,
+    }
+}

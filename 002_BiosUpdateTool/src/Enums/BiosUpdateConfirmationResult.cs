@@ -1,0 +1,8 @@
+namespace BiosUpdateTool.Enums
+{
+    public enum BiosUpdateConfirmationResult
+    {
+        Yes,
+        No,
+    }
+}

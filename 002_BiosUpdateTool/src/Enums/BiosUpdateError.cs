@@ -1,0 +1,29 @@
+namespace BiosUpdateTool.Enums
+{
+    public enum BiosUpdateError
+    {
+        FlashModuleNotFound,
+        SmmProtectionUnableInstall,
+        SmiInterfaceAccessDeniedBySoftwareLimitation,
+        BiosInformationReadFailure,
+        UnableFixBiosConfig,
+        MachineTypeReadFailure,
+        MachineHasNoMachineTypeAndModelNumberInfo,
+        InvalidMachineType,
+        ModelNumberMismatch,
+        NotFoundApplicableFirmwareInSpecifiedDirectory,
+        StartupImageApplyFailure,
+        StartupImageNotFound,
+        StartupImageTooLarge,
+        StartupImageFormatNotSupported,
+        StartupImageFormatNotSupportedForThisSystem,
+        CmosReadFailure,
+        SupervisorPasswordCheckFailure,
+        UnexpectedErrorWhenCheckingSvp,
+        UnableReadSystemPowerStatus,
+        FlashError,
+        NeedConnectPower,
+        NeedSystemBattery,
+        NeedFullyChargedSystemBattery,
+    }
+}

@@ -1,0 +1,7 @@
+namespace BiosUpdateTool.Enums
+{
+    public enum BiosUpdateInformation
+    {
+        FirmwareInSystemUnderFlashingIsSameAsBiosInRomImage,
+    }
+}
