@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Bios;
 using Bios.Phoenix;
 using BiosUpdateTool;
@@ -103,7 +104,7 @@ namespace Tests
         private static bool Update(IBios bios, User user) => bios.UpdateAsync(user, out _).Result;
 
         [Fact]
-        public void UpdateFlashesBiosAndEcAndCompletes()
+        public async Task UpdateFlashesBiosAndEcAndCompletes()
         {
             using (var host = Machine())
             {
@@ -113,7 +114,7 @@ namespace Tests
 
                 var done = bios.UpdateAsync(user, out var result);
 
-                Assert.True(done.GetAwaiter().GetResult());
+                Assert.True(await done);
                 Assert.True(result.NeedReboot == false && result.IsRebootRecommended);
                 Assert.Equal(new[] { "Init", "RuntimeEnvChecking", "ReadingBiosInformation", "CheckingMachineSupport",
                     "ModelName: 20XW, RequirePower: True, RequireChargedBattery: True", "FixingBiosConfig", "CheckingFirmwareImage",

@@ -20,7 +20,7 @@ namespace BiosUpdateTool
                 return;
             }
 
-            // Every ability other than None needs a model number length; only Full also needs a
+            // Every ability other than Unsupported needs a model number length; only Full also needs a
             // machine type length.
             if (ModelNumberLength == 0)
             {
