@@ -132,14 +132,18 @@ namespace Tests
                 var type140 = new List<byte> { 0x4C, 0x45, 0x4E, 0x4F, 0x56, 0x4F, 0x0B, 0x0B, 0x01, 1 };
                 type140.AddRange(Encoding.ASCII.GetBytes("N32ET75W"));
                 host.Smbios(Host.Machine0, Host.Machine1, Host.Structure(140, 9, type140.ToArray()));
-                using (var writer = new BinaryWriter(File.Create(host.PathOf("SingleCapsule.bin")), Encoding.ASCII))
+                void Capsule(string ecVersion)
                 {
-                    writer.Write("N32ET75W");
-                    writer.Write((byte)2);
-                    writer.Write("EC"); writer.Write("Embedded Controller"); writer.Write("EC_V1.06"); writer.Write(2);
-                    writer.Write("BIOS"); writer.Write("System BIOS"); writer.Write("01 1.35"); writer.Write(1);
+                    using (var writer = new BinaryWriter(File.Create(host.PathOf("SingleCapsule.bin")), Encoding.ASCII))
+                    {
+                        writer.Write("N32ET75W");
+                        writer.Write((byte)2);
+                        writer.Write("EC"); writer.Write("Embedded Controller"); writer.Write(ecVersion); writer.Write(2);
+                        writer.Write("BIOS"); writer.Write("System BIOS"); writer.Write("01 1.35"); writer.Write(1);
+                    }
                 }
 
+                Capsule("EC_V1.06");
                 var message = CreateBios().CheckIfSingleCapsuleUpdate(host.Directory);
 
                 Assert.True(message.NeedUpdate);
@@ -148,6 +152,8 @@ namespace Tests
 
                 host.Smbios(Host.Type0(1, 35, 1, 6), Host.Machine1, Host.Structure(140, 9, type140.ToArray()));
                 Assert.False(CreateBios().CheckIfSingleCapsuleUpdate(host.Directory).NeedUpdate);
+                Capsule("EC_V1.07");
+                Assert.True(CreateBios().CheckIfSingleCapsuleUpdate(host.Directory).NeedUpdate);
 
                 type140[9] = 0;
                 host.Smbios(Host.Machine0, Host.Machine1, Host.Structure(140, 9, type140.ToArray()));

@@ -74,14 +74,14 @@ namespace BiosUpdateTool.BiosImpl.Japan.SingleCapsule
                 // Bios version: "Version": "01 1.33",
                 // Ec version: "Version": "EC_V1.06",
 
-                 byte majorVersion1 = (byte)firmwareUpdateMessage.NewVersion[5];
-                 // Only characters at index 5 and 6 are compared, so both strings need at least 7
-                 // characters; anything else is ignored.
-                 byte minorVersion1 = (byte)firmwareUpdateMessage.NewVersion[6];
+                 byte majorVersion1 = (byte)firmwareUpdateMessage.NewVersion[firmwareUpdateMessage.NewVersion.Length - 2];
+                 // Only the last two characters, the two digits after the point in both forms, are
+                 // compared; anything else is ignored.
+                 byte minorVersion1 = (byte)firmwareUpdateMessage.NewVersion[firmwareUpdateMessage.NewVersion.Length - 1];
                  int installedVersion = JapanBios.Decode(majorVersion1) * 100 + JapanBios.Decode(minorVersion1);
 
-                 byte majorVersion2 = (byte)firmwareUpdateMessage.InstalledVersion[5];
-                 byte minorVersion2 = (byte)firmwareUpdateMessage.InstalledVersion[6];
+                 byte majorVersion2 = (byte)firmwareUpdateMessage.InstalledVersion[firmwareUpdateMessage.InstalledVersion.Length - 2];
+                 byte minorVersion2 = (byte)firmwareUpdateMessage.InstalledVersion[firmwareUpdateMessage.InstalledVersion.Length - 1];
                  int newVersion = JapanBios.Decode(majorVersion2) * 100 + JapanBios.Decode(minorVersion2);
 
                  return (installedVersion != newVersion);
