@@ -67,7 +67,7 @@ namespace Tests
         /// BIOS Information: vendor, version, date, BIOS release and EC release.
         /// </summary>
         public static byte[] Type0(byte biosMajor, byte biosMinor, byte ecMajor, byte ecMinor) =>
-            Structure(0, 0, new byte[] { 1, 2, 0x00, 0xE8, 3, 0x0F, 0, 0, 0, 0, 0, 0, 0x08, 0x80, 0x01, 0x08, biosMajor, biosMinor, ecMajor, ecMinor },
+            Structure(0, 0, new byte[] { 1, 2, 0x00, 0xE8, 3, 0x0F, 0x80, 0x08, 0, 0, 0, 0, 0, 0, 0x01, 0x08, biosMajor, biosMinor, ecMajor, ecMinor },
                 "Evritra", "N32ET75W (1.33)", "04/01/2026");
 
         /// <summary>

@@ -24,14 +24,14 @@ namespace Tests
             using (var host = new Host())
             {
                 host.Write("smbios_version", "2 4");
-                host.Smbios(Host.Machine0, Host.Machine1, Host.Type2(), Host.Structure(0x85, 7, new byte[] { 1, 2 }), Host.Structure(0x86, 8, new byte[0]));
+                host.Smbios(Host.Machine0, Host.Machine1, Host.Type2(), Host.Structure(2, 3, new byte[] { 1, 2, 3, 4 }, "Evritra", "Board", "1.0", "L1X"), Host.Structure(0x85, 7, new byte[] { 1, 2 }), Host.Structure(0x86, 8, new byte[0]));
 
                 var parser = new SmbiosParser();
                 parser.Parse(type => type == 0x85 ? Oem(type) : null);
 
                 Assert.Equal(2, parser.SmbiosMajorVersion);
                 Assert.Equal(4, parser.SmbiosMinorVersion);
-                Assert.Equal(new byte[] { 0, 1, 2, 0x85 }, parser.Select(s => s.Type).ToArray());
+                Assert.Equal(new byte[] { 0, 1, 2, 2, 0x85 }, parser.Select(s => s.Type).ToArray());
                 Assert.Equal((ushort)7, parser.GetStructures(0x85).Single().Handle);
                 Assert.False(parser.TryGetStructures(0x86, out _));
 
@@ -39,16 +39,18 @@ namespace Tests
                 Assert.Contains("\tBIOS Version: N32ET75W (1.33)\r\n", bios);
                 Assert.Contains("\tBIOS ROM Size: 1024K\r\n", bios);
                 Assert.Contains("\t\tPCI\r\n", bios);
+                Assert.Contains("\t\tBIOS is upgradeable (flash)\r\n", bios);
                 Assert.Contains("\t\tUEFI Specification\r\n", bios);
                 var system = parser.GetStructures(1).Single();
                 Assert.Contains("\tProduct Name: 20XWCTO1WW\r\n", system.ToString(2, 4));
                 Assert.Contains("\tUUID: 00112233-4455-6677-0809-0a0b0c0d0e0f\r\n", system.ToString(2, 4));
                 Assert.Contains("\tFamily: Family\r\n", system.ToString(2, 4));
                 Assert.DoesNotContain("UUID", system.ToString(2, 0));
-                var board = parser.GetStructures(2).Single().ToString(2, 4);
+                var board = parser.GetStructures(2).First().ToString(2, 4);
                 Assert.Contains("\tLocation in Chassis: Bottom\r\n", board);
                 Assert.Contains("\t\tThe board is replaceable\r\n\t\tThe board is a hosting board\r\n", board);
                 Assert.Contains("\tBoard Type: Motherboard\r\n", board);
+                Assert.EndsWith("\tSerial Number: L1X\r\n", parser.GetStructures(2).Last().ToString(2, 4));
 
                 parser.Parse(new byte[] { 1 });
                 Assert.Equal(new byte[] { 1 }, parser.Select(s => s.Type).ToArray());

@@ -52,9 +52,9 @@ namespace Bios.Smbios
         /// <param name="bitOrdinal">An index to bit in <paramref name="bitmap">bitmap</paramref> beginning at zero.</param>
         internal bool GetBit(byte[] bitmap, int bitOrdinal)
         {
-            // Bit 0 lives in the last array byte, so the array is read as a big-endian number; for
-            // example bit 9 of an 8-byte array is bit 1 of byte 6.
-            int num = bitmap.Length - bitOrdinal / 8 - 1;
+            // Bit 0 lives in the first array byte, as the table stores the field little-endian; for
+            // example bit 9 of an 8-byte array is bit 1 of byte 1.
+            int num = bitOrdinal / 8;
             return GetBit(bitmap[num], bitOrdinal & 7);
         }
 

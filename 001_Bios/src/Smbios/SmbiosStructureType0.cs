@@ -98,7 +98,7 @@ namespace Bios.Smbios
             BIOSStartingAddressSegment = smbiosTable.GetWord();
             BIOSReleaseDate = smbiosTable.GetByte();
             BIOSROMSize = smbiosTable.GetByte();
-            // The characteristics are eight bytes; GetBit reads this array with bit 0 in its last
+            // The characteristics are eight bytes; GetBit reads this array with bit 0 in its first
             // byte.
             BIOSCharacteristics = smbiosTable.GetBytes(8);
             BIOSCharacteristicsExtensionBytes = smbiosTable.GetBytes(2);
@@ -202,8 +202,7 @@ namespace Bios.Smbios
             {
                 return sb.ToString();
             }
-            // The extension bytes are indexed by byte, so unlike the characteristics array byte 0
-            // is the first byte read.
+            // The extension bytes are indexed by byte; byte 0 is the first byte read.
             if (GetBit(BIOSCharacteristicsExtensionBytes[0], 0))
             {
                 sb.Append("\t\tACPI\r\n");

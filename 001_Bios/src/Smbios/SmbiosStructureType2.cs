@@ -83,6 +83,13 @@ namespace Bios.Smbios
             Product = smbiosTable.GetByte();
             Version = smbiosTable.GetByte();
             SerialNumber = smbiosTable.GetByte();
+            // A length of 8 ends the formatted area after the serial number; the later fields are
+            // then absent, and reading them would take bytes of the string set.
+            if (Length < 0x0F)
+            {
+                ContainedObjectHandles = new ushort[0];
+                return;
+            }
             AssetTag = smbiosTable.GetByte();
             FeatureFlags = smbiosTable.GetByte();
             LocationInChassis = smbiosTable.GetByte();
@@ -109,6 +116,11 @@ namespace Bios.Smbios
             sb.Append("\tProduct: " + GetString(Product) + "\r\n");
             sb.Append("\tVersion: " + GetString(Version) + "\r\n");
             sb.Append("\tSerial Number: " + GetString(SerialNumber) + "\r\n");
+            // A structure without the later fields (see Parse) prints only the fields above.
+            if (Length < 0x0F)
+            {
+                return sb.ToString();
+            }
             sb.Append("\tAsset Tag: " + GetString(AssetTag) + "\r\n");
             sb.Append("\tFeatures:\r\n");
             // The flags are printed from bit 4 down to bit 0; higher bits are not reported.
