@@ -121,6 +121,12 @@ namespace Tests
                     "PowerStatusChecking", "BiosPartFlashing", "EcFlashing", "Completed" }, user.Events);
                 var flashes = host.Lines("tools.log").Where(l => l.StartsWith("WinFlash ")).ToArray();
                 Assert.Equal(new[] { "WinFlash /fbc /exit", $"WinFlash /sb {host.PathOf("BIOS.FL1")}", $"WinFlash /ec {host.PathOf("EC.FL2")}" }, flashes);
+
+                string folder = Directory.CreateDirectory(host.PathOf("fw dir")).FullName;
+                foreach (var image in new[] { "BIOS.FL1", "EC.FL2" }) File.Copy(host.PathOf(image), Path.Combine(folder, image));
+                using (var bitmap = new System.Drawing.Bitmap(8, 8)) bitmap.Save(Path.Combine(folder, "LOGO.BMP"), System.Drawing.Imaging.ImageFormat.Bmp);
+                Assert.True(Update(bios, user = new User(bios, folder)), string.Join(", ", user.Events));
+                Assert.Contains($"WinFlash /sb /logo {folder}/LOGO.BMP {folder}/BIOS.FL1", host.Lines("tools.log"));
             }
         }
 

@@ -123,7 +123,7 @@ namespace BiosUpdateTool.BiosImpl.Japan
                 throw new ArgumentException($"The '{nameof(imagePath)}' argument cannot be null, empty, or consists only of white-space characters.", nameof(imagePath));
             }
 
-            return shell.Execute("chklogo", "", imagePath);
+            return shell.Execute("chklogo", "", QuoteArgument(imagePath));
         }
 
         public static Task<int> CheckSupervisorPasswordAsync(this ExternalTool shell, string password, bool needTranslation)
