@@ -61,7 +61,14 @@ namespace VeltaTro
                 // Releases this process's handle on the named mutex so that the elevated copy sees
                 // createdNew as true instead of shutting down.
                 _mutex.Dispose();
-                System.Diagnostics.Process.Start(startInfo);
+                try
+                {
+                    System.Diagnostics.Process.Start(startInfo);
+                }
+                catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 1223)
+                {
+                    // ERROR_CANCELLED: the user declined elevation; this copy just exits.
+                }
                 Current.Shutdown();
                 return;
             }

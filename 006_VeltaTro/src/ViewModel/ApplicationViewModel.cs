@@ -183,7 +183,7 @@ namespace VeltaTro.ViewModel
             SelectedPage = firstPage;
 
             var fileVersion = FileVersionInfo.GetVersionInfo(GetType().Assembly.Location);
-            var toolVersion = fileVersion.FileMajorPart + "." + fileVersion.FileBuildPart;
+            var toolVersion = fileVersion.FileMajorPart + "." + fileVersion.FileMinorPart + "." + fileVersion.FileBuildPart;
             _log.N("ThinkPad System Firmware update tool version: " + toolVersion);
             LogOSVersion();
 
