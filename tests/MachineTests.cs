@@ -24,7 +24,7 @@ namespace Tests
             using (var host = new Host())
             {
                 host.Write("smbios_version", "2 4");
-                host.Smbios(Host.Machine0, Host.Machine1, Host.Type2(), Host.Structure(2, 3, new byte[] { 1, 2, 3, 4 }, "Evritra", "Board", "1.0", "L1X"), Host.Structure(0x85, 7, new byte[] { 1, 2 }), Host.Structure(0x86, 8, new byte[0]));
+                host.Smbios(Host.Machine0, Host.Machine1, Host.Type2(), Host.Structure(2, 3, new byte[] { 1, 2, 3, 0 }, "Evritra", "Board", "1.0"), Host.Structure(0x85, 7, new byte[] { 1, 2 }), Host.Structure(0x86, 8, new byte[0]));
 
                 var parser = new SmbiosParser();
                 parser.Parse(type => type == 0x85 ? Oem(type) : null);
@@ -50,7 +50,7 @@ namespace Tests
                 Assert.Contains("\tLocation in Chassis: Bottom\r\n", board);
                 Assert.Contains("\t\tThe board is replaceable\r\n\t\tThe board is a hosting board\r\n", board);
                 Assert.Contains("\tBoard Type: Motherboard\r\n", board);
-                Assert.EndsWith("\tSerial Number: L1X\r\n", parser.GetStructures(2).Last().ToString(2, 4));
+                Assert.EndsWith("\tVersion: 1.0\r\n\tSerial Number: \r\n", parser.GetStructures(2).Last().ToString(2, 4));
 
                 parser.Parse(new byte[] { 1 });
                 Assert.Equal(new byte[] { 1 }, parser.Select(s => s.Type).ToArray());

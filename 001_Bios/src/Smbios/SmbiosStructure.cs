@@ -19,7 +19,7 @@ namespace Bios.Smbios
         /// <param name="number">An unsigned byte that references a string associated with this <see cref="SmbiosStructure"/> object.</param>
         public string GetString(byte number)
         {
-            // String numbers are one-based; zero means no string and throws here.
+            // String numbers are one-based; zero means no string and yields an empty string.
             int num = number - 1;
             if (num >= 0)
             {
@@ -41,7 +41,7 @@ namespace Bios.Smbios
             }
             else
             {
-                throw new ArgumentOutOfRangeException(nameof(number));
+                return string.Empty;
             }
         }
 
