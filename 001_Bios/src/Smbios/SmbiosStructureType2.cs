@@ -83,8 +83,9 @@ namespace Bios.Smbios
             Product = smbiosTable.GetByte();
             Version = smbiosTable.GetByte();
             SerialNumber = smbiosTable.GetByte();
-            // A length of 8 ends the formatted area after the serial number; the later fields are
-            // then absent, and reading them would take bytes of the string set.
+            // Firmware may declare a length of 8, which ends the formatted area after the serial
+            // number; below 0x0F the later fields are absent, and reading them would take bytes of
+            // the string set.
             if (Length < 0x0F)
             {
                 ContainedObjectHandles = new ushort[0];
