@@ -26,7 +26,7 @@ namespace Tests
             {
                 directory = directory.Parent;
             }
-            return Path.Combine(new[] { directory.FullName, "006_VeltaTro" }.Concat(parts).ToArray());
+            return Path.Combine(new[] { directory.FullName, "VeltaTro" }.Concat(parts).ToArray());
         }
 
         [Fact]
