@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Drawing.Imaging;
-class ShowArgs1
+class Program
 {
 	static void Main(string[] args)
 	{
