@@ -34,7 +34,7 @@ namespace Tests
         {
             var profile = XmlUtils.DeserializeFromFile<VeltaTroProfile>(Path.Combine(Profiles, "Japan", "ThinkPad", "VeltaTroProfile.xml"));
             profile.CheckAfterDeserialization();
-            Assert.Equal(MtmUpdatAbility.Full, profile.MtmUpdateSpec.Ability);
+            Assert.Equal(MtmUpdateAbility.Full, profile.MtmUpdateSpec.Ability);
 
             var mapping = XmlUtils.DeserializeFromFile<FwImageMapping[]>(Path.Combine(Profiles, "Japan", "ThinkPad", "FwImageMapping.xml")).Single();
             mapping.CheckAfterDeserialization();
@@ -51,10 +51,10 @@ namespace Tests
         [Fact]
         public void ProfileCheckRefusesAnIncompleteMtmSpecification()
         {
-            var profile = new VeltaTroProfile { CompanyName = "Evritra", MtmUpdateSpec = new MtmUpdateSpecification { Ability = MtmUpdatAbility.Full, ModelNumberLength = 6 } };
+            var profile = new VeltaTroProfile { CompanyName = "Evritra", MtmUpdateSpec = new MtmUpdateSpecification { Ability = MtmUpdateAbility.Full, ModelNumberLength = 6 } };
             Assert.Throws<ArgumentException>(() => profile.CheckAfterDeserialization());
 
-            profile.MtmUpdateSpec = new MtmUpdateSpecification { Ability = MtmUpdatAbility.Unsupported };
+            profile.MtmUpdateSpec = new MtmUpdateSpecification { Ability = MtmUpdateAbility.Unsupported };
             profile.CheckAfterDeserialization();
             profile.MtmUpdateSpec = null;
             Assert.Throws<FormatException>(() => profile.CheckAfterDeserialization());

@@ -5,7 +5,7 @@ namespace BiosUpdateTool
 {
     public sealed class MtmUpdateSpecification
     {
-        public MtmUpdatAbility Ability { get; set; }
+        public MtmUpdateAbility Ability { get; set; }
 
         public byte MachineTypeLength { get; set; }
 
@@ -15,7 +15,7 @@ namespace BiosUpdateTool
         public void Check()
         {
             // With no MTM update ability the lengths are never used, so zero values are accepted.
-            if (Ability == MtmUpdatAbility.Unsupported)
+            if (Ability == MtmUpdateAbility.Unsupported)
             {
                 return;
             }
@@ -27,7 +27,7 @@ namespace BiosUpdateTool
                 throw new ArgumentException("Model number length cannot be zero.", nameof(ModelNumberLength));
             }
 
-            if (Ability == MtmUpdatAbility.Full && MachineTypeLength == 0)
+            if (Ability == MtmUpdateAbility.Full && MachineTypeLength == 0)
             {
                 throw new ArgumentException("Machine type length cannot be zero.", nameof(MachineTypeLength));
             }

@@ -202,7 +202,7 @@ namespace VeltaTro.ViewModel
                     // right away.
                     if (!isSingleCapsuleUpdate &&
                         (profile.IsUpdateSerialNumberSupported ||
-                         profile.MtmUpdateSpec.Ability != MtmUpdatAbility.Unsupported))
+                         profile.MtmUpdateSpec.Ability != MtmUpdateAbility.Unsupported))
                         SwitchIntoNewPage("SerialNumberAndMtmPage");
                     else
                         UpdateBiosAsync();

@@ -356,7 +356,7 @@ namespace BiosUpdateTool.BiosImpl.Japan
 
             // The machine type and model number.
             MtmUpdateSpecification mtmUpdateSpec = _option.MtmUpdateSpec;
-            if (_option.IsUpdateMtm && mtmUpdateSpec.Ability != MtmUpdatAbility.Unsupported)
+            if (_option.IsUpdateMtm && mtmUpdateSpec.Ability != MtmUpdateAbility.Unsupported)
             {
                 uint machineType = await _shell.GetMachineTypeAsync().ConfigureAwait(false);
                 if (machineType == 0)
@@ -372,7 +372,7 @@ namespace BiosUpdateTool.BiosImpl.Japan
                 string mtm = _option.MtmToBeUpdated;
                 if (mtm != null)
                 {
-                    int machineTypeLength = mtmUpdateSpec.Ability == MtmUpdatAbility.Full ? mtmUpdateSpec.MachineTypeLength : 0;
+                    int machineTypeLength = mtmUpdateSpec.Ability == MtmUpdateAbility.Full ? mtmUpdateSpec.MachineTypeLength : 0;
                     if (mtm.Length != machineTypeLength + mtmUpdateSpec.ModelNumberLength)
                     {
                         MessageError(interaction, BiosUpdateError.ModelNumberMismatch);

@@ -55,7 +55,7 @@ namespace VeltaTro.ViewModel.Pages
             // The serial/MTM page appears only when this is not a single-capsule update and the
             // profile can update the serial number or the model number.
             if (!App.IsSingleCapsuleUpdate &&
-                (toolProfile.IsUpdateSerialNumberSupported || toolProfile.MtmUpdateSpec.Ability != BiosUpdateTool.MtmUpdatAbility.Unsupported))
+                (toolProfile.IsUpdateSerialNumberSupported || toolProfile.MtmUpdateSpec.Ability != BiosUpdateTool.MtmUpdateAbility.Unsupported))
             {
                 App.SwitchIntoNewPage("SerialNumberAndMtmPage");
                 return;

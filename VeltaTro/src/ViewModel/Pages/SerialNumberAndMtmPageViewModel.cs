@@ -119,8 +119,8 @@ namespace VeltaTro.ViewModel.Pages
             var mtmUpdateSpec = toolProfile.MtmUpdateSpec;
 
             IsUpdateSerialNumberSupported = toolProfile.IsUpdateSerialNumberSupported;
-            IsUpdateMachineTypeSupported = mtmUpdateSpec.Ability == BiosUpdateTool.MtmUpdatAbility.Full;
-            IsUpdateModelNumberSupported = mtmUpdateSpec.Ability != BiosUpdateTool.MtmUpdatAbility.Unsupported;
+            IsUpdateMachineTypeSupported = mtmUpdateSpec.Ability == BiosUpdateTool.MtmUpdateAbility.Full;
+            IsUpdateModelNumberSupported = mtmUpdateSpec.Ability != BiosUpdateTool.MtmUpdateAbility.Unsupported;
 
             SerialNumberLength = toolProfile.SerialNumberLength;
             MachineTypeLength = mtmUpdateSpec.MachineTypeLength;

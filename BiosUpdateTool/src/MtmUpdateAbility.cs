@@ -3,7 +3,7 @@ namespace BiosUpdateTool
     /// <summary>
     /// 更新能力
     /// </summary>
-    public enum MtmUpdatAbility : byte
+    public enum MtmUpdateAbility : byte
     {
         /// <summary>
         /// 不支持
