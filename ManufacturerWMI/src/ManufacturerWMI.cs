@@ -19,10 +19,10 @@ namespace ManufacturerWMI
 
         public ManufacturerWMI(ILog log = null)
         {
-            Architecture _arch = RuntimeInformation.OSArchitecture;
+            Architecture osArchitecture = RuntimeInformation.OSArchitecture;
             // Only x86 and x64 use System.Management directly. Any other OS architecture, such as
             // Arm64, goes through PowerShell's Get-CimInstance instead.
-            _usePowerShellExecute = !(_arch == Architecture.X64 | _arch == Architecture.X86);
+            _usePowerShellExecute = !(osArchitecture == Architecture.X64 | osArchitecture == Architecture.X86);
             Log = log;
         }
 
@@ -63,7 +63,7 @@ namespace ManufacturerWMI
                 process.Start();
                 // Only the first output line is kept. For multiple instances or a multi-line
                 // value, the remaining output is ignored.
-                string rline = process.StandardOutput.ReadLine();
+                string line = process.StandardOutput.ReadLine();
                 process.WaitForExit();
 
                 int exitCode = process.ExitCode;
@@ -71,7 +71,7 @@ namespace ManufacturerWMI
                 // result is null.
                 if (exitCode == 0)
                 {
-                    result = rline;
+                    result = line;
                     return true;
                 }
 
@@ -82,15 +82,15 @@ namespace ManufacturerWMI
         }
         private bool QueryUsingLib(string scope, string className, string property, out string result)
         {
-            using (var mc = new ManagementObjectSearcher(new ManagementScope(@"\\.\" + scope), new ObjectQuery($"select {property} from {className}")))
-            using (var instances = mc.Get())
-            foreach (ManagementObject bem in instances)
-            using (bem)
-            foreach (PropertyData pem in bem.Properties)
+            using (var searcher = new ManagementObjectSearcher(new ManagementScope(@"\\.\" + scope), new ObjectQuery($"select {property} from {className}")))
+            using (var instances = searcher.Get())
+            foreach (ManagementObject instance in instances)
+            using (instance)
+            foreach (PropertyData propertyData in instance.Properties)
             {
                 // Returns the first property of the first instance. A null property value throws
                 // here and ends up logged by Query.
-                result = pem.Value.ToString();
+                result = propertyData.Value.ToString();
                 return true;
             }
 

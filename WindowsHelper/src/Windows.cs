@@ -26,7 +26,7 @@ namespace WindowsHelper
         public static void Exit(SystemShutdownType shutdownType, SystemShutdownReason shutdownReason, System.Action beforeExit = null)
         {
             // One privilege entry with attribute 0x2, which marks it as enabled in the token.
-            Win32Native.TOKEN_PRIVILEGES token_privileges = new Win32Native.TOKEN_PRIVILEGES()
+            Win32Native.TOKEN_PRIVILEGES tokenPrivileges = new Win32Native.TOKEN_PRIVILEGES()
             {
                 PrivilegeCount = 1,
                 Attributes = 0x00000002
@@ -41,8 +41,8 @@ namespace WindowsHelper
             {
                 // ExitWindowsEx needs SeShutdownPrivilege enabled, so this must succeed before any
                 // exit is attempted.
-                if (!LookupPrivilegeValue(null, "SeShutdownPrivilege", ref token_privileges.Luid) ||
-                    !AdjustTokenPrivileges(hToken, false, ref token_privileges, 0, IntPtr.Zero, IntPtr.Zero))
+                if (!LookupPrivilegeValue(null, "SeShutdownPrivilege", ref tokenPrivileges.Luid) ||
+                    !AdjustTokenPrivileges(hToken, false, ref tokenPrivileges, 0, IntPtr.Zero, IntPtr.Zero))
                     throw new Win32Exception(Marshal.GetLastWin32Error());
             }
             finally
@@ -91,21 +91,21 @@ namespace WindowsHelper
         {
             // Only the first processor object that has an Architecture property with a value
             // decides the result.
-            using (ManagementObjectSearcher objs = new ManagementObjectSearcher("select * from Win32_Processor"))
-                using (ManagementObjectCollection objcs = objs.Get())
-                    foreach (ManagementObject o in objcs)
-                        using (o)
-                            foreach (PropertyData p in o.Properties)
-                                if (p.Name == "Architecture")
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_Processor"))
+                using (ManagementObjectCollection processors = searcher.Get())
+                    foreach (ManagementObject processor in processors)
+                        using (processor)
+                            foreach (PropertyData property in processor.Properties)
+                                if (property.Name == "Architecture")
                                 {
                                     // A null value only leaves the property loop, and the next
                                     // processor object is tried.
-                                    if (p.Value == null)
+                                    if (property.Value == null)
                                         break;
 
                                     // Win32_Processor codes 0, 5, 9 and 12 map to X86, Arm, X64
                                     // and Arm64.
-                                    switch ((ushort)p.Value)
+                                    switch ((ushort)property.Value)
                                     {
                                         case 0: return Architecture.X86;
                                         case 5: return Architecture.Arm;
@@ -128,11 +128,11 @@ namespace WindowsHelper
         public static bool GetSystemPowerStatus(ref SystemPowerStatus systemPowerStatus)
         {
             // The caller's struct is only changed once the native call succeeds.
-            Win32Native.SYSTEM_POWER_STATUS __systemPowerStatus = new Win32Native.SYSTEM_POWER_STATUS();
-            if (!Win32Native.Win32.GetSystemPowerStatus(ref __systemPowerStatus))
+            Win32Native.SYSTEM_POWER_STATUS nativePowerStatus = new Win32Native.SYSTEM_POWER_STATUS();
+            if (!Win32Native.Win32.GetSystemPowerStatus(ref nativePowerStatus))
                 return false;
 
-            switch (__systemPowerStatus.ACLineStatus)
+            switch (nativePowerStatus.ACLineStatus)
             {
                 case 0x00: systemPowerStatus.ACLineStatus = ACLineStatus.Offline; break;
                 case 0x01: systemPowerStatus.ACLineStatus = ACLineStatus.Online; break;
@@ -140,7 +140,7 @@ namespace WindowsHelper
                 default: systemPowerStatus.ACLineStatus = ACLineStatus.UnknownStatus; break;
             }
 
-            int batteryFlag = __systemPowerStatus.BatteryFlag;
+            int batteryFlag = nativePowerStatus.BatteryFlag;
             switch (batteryFlag)
             {
                 // 0x80 and 0xFF stand alone and are copied as NoSystemBattery or UnknownStatus
@@ -164,7 +164,7 @@ namespace WindowsHelper
             }
 
             // Copied unchanged, so it can hold a value above 100.
-            systemPowerStatus.BatteryLifePercent = __systemPowerStatus.BatteryLifePercent;
+            systemPowerStatus.BatteryLifePercent = nativePowerStatus.BatteryLifePercent;
             return true;
         }
     }

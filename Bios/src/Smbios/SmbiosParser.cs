@@ -168,7 +168,7 @@ namespace Bios.Smbios
             // the current table.
             SmbiosTable smbiosTable = new SmbiosTable(ReadRawSmbiosData());
 
-            SmbiosStructureCollection structures = new SmbiosStructureCollection();
+            SmbiosStructureCollection searchKey = new SmbiosStructureCollection();
             _smbiosStructures.Clear();
             while (!smbiosTable.Eof)
             {
@@ -224,8 +224,8 @@ namespace Bios.Smbios
 
                     // One reusable key object is retargeted to each type rather than allocating a
                     // key per structure.
-                    structures.SmbiosStructureType = structureHeader.Type;
-                    int index = _smbiosStructures.BinarySearch(structures);
+                    searchKey.SmbiosStructureType = structureHeader.Type;
+                    int index = _smbiosStructures.BinarySearch(searchKey);
                     if (index >= 0)
                     {
                         _smbiosStructures[index].Add(structureHeader);

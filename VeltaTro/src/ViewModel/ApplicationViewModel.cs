@@ -635,16 +635,16 @@ namespace VeltaTro.ViewModel
                     string id;
                     // This is the default when cancelling. UpdateMessageBox treats it as "stay":
                     // in silent mode it only hides the window again.
-                    var relevantPage = BehaviorAfterNoOrCancelClicked.NeedReturnToProgressPage;
+                    var behaviorAfterNoOrCancelClicked = BehaviorAfterNoOrCancelClicked.NeedReturnToProgressPage;
                     switch (confirmation)
                     {
                         case BiosUpdateConfirmation.BiosRomIsSameAsFirmwareImageUnderFlashing:
                             id = "STR_FW_IMAGE_OLDER_OR_SAME_AS_BIOS_ROM";
-                            relevantPage = BehaviorAfterNoOrCancelClicked.NeedReturnToFirstPage;
+                            behaviorAfterNoOrCancelClicked = BehaviorAfterNoOrCancelClicked.NeedReturnToFirstPage;
                             break;
                         case BiosUpdateConfirmation.BiosRomIsNewerThanFirmwareImageUnderFlashing:
                             id = "STR_FW_IMAGE_OLDER_THAN_BIOS_ROM";
-                            relevantPage = BehaviorAfterNoOrCancelClicked.NeedReturnToFirstPage;
+                            behaviorAfterNoOrCancelClicked = BehaviorAfterNoOrCancelClicked.NeedReturnToFirstPage;
                             break;
                         case BiosUpdateConfirmation.CustomStartupImageFound:
                             id = "STR_CUSTOM_STARTUP_IMAGE_FOUND";
@@ -653,7 +653,7 @@ namespace VeltaTro.ViewModel
                             id = "STR_CUSTOM_STARTUP_IMAGE_APPLIED";
                             break;
                         case BiosUpdateConfirmation.AcPowerAttachedAndSystemBatteryIsNotChargedEnough:
-                            relevantPage = BehaviorAfterNoOrCancelClicked.NeedReturnToFirstPage;
+                            behaviorAfterNoOrCancelClicked = BehaviorAfterNoOrCancelClicked.NeedReturnToFirstPage;
                             id = "STR_AC_ATTACHED_AND_NO_SYSTEM_BATTERY_OR_LOW_BATTERY";
                             break;
                         case BiosUpdateConfirmation.CheckingBeforeUpdatingBackup:  // 目前还不支持给用户发Backup的提示；
@@ -666,7 +666,7 @@ namespace VeltaTro.ViewModel
                     var application = Application.Current;
                     _app.ShowUpdateMessage(UpdateMessageType.Confirmation,
                         application.FindResource(id + "_TITLE").ToString(),
-                        application.FindResource(id).ToString(), relevantPage);
+                        application.FindResource(id).ToString(), behaviorAfterNoOrCancelClicked);
                 }));
             }
 

@@ -147,10 +147,10 @@ namespace VeltaTro.ViewModel.Pages
         {
             // An empty value passes the check. The length must otherwise match exactly, e.g. an
             // 8-character serial when SerialNumberLength is 8.
-            bool soValid = !_needUpdateSerialNumber || String.IsNullOrEmpty(_serialNumber) || _serialNumber.Length == SerialNumberLength;
+            bool serialNumberValid = !_needUpdateSerialNumber || String.IsNullOrEmpty(_serialNumber) || _serialNumber.Length == SerialNumberLength;
             bool mtmValid = !_needUpdateMtm || String.IsNullOrEmpty(_mtm) || _mtm.Length == MtmLength;
 
-            return soValid && mtmValid;
+            return serialNumberValid && mtmValid;
         }
         
         protected override void OnNextButtonClick()

@@ -74,17 +74,17 @@ namespace BiosUpdateTool.BiosImpl.Japan.SingleCapsule
                 // Bios version: "Version": "01 1.33",
                 // Ec version: "Version": "EC_V1.06",
 
-                 byte majorVersion1 = (byte)firmwareUpdateMessage.NewVersion[firmwareUpdateMessage.NewVersion.Length - 2];
+                 byte newMajorVersion = (byte)firmwareUpdateMessage.NewVersion[firmwareUpdateMessage.NewVersion.Length - 2];
                  // Only the last two characters, the two digits after the point in both forms, are
                  // compared; anything else is ignored.
-                 byte minorVersion1 = (byte)firmwareUpdateMessage.NewVersion[firmwareUpdateMessage.NewVersion.Length - 1];
-                 int installedVersion = JapanBios.Decode(majorVersion1) * 100 + JapanBios.Decode(minorVersion1);
+                 byte newMinorVersion = (byte)firmwareUpdateMessage.NewVersion[firmwareUpdateMessage.NewVersion.Length - 1];
+                 int newVersion = JapanBios.Decode(newMajorVersion) * 100 + JapanBios.Decode(newMinorVersion);
 
-                 byte majorVersion2 = (byte)firmwareUpdateMessage.InstalledVersion[firmwareUpdateMessage.InstalledVersion.Length - 2];
-                 byte minorVersion2 = (byte)firmwareUpdateMessage.InstalledVersion[firmwareUpdateMessage.InstalledVersion.Length - 1];
-                 int newVersion = JapanBios.Decode(majorVersion2) * 100 + JapanBios.Decode(minorVersion2);
+                 byte installedMajorVersion = (byte)firmwareUpdateMessage.InstalledVersion[firmwareUpdateMessage.InstalledVersion.Length - 2];
+                 byte installedMinorVersion = (byte)firmwareUpdateMessage.InstalledVersion[firmwareUpdateMessage.InstalledVersion.Length - 1];
+                 int installedVersion = JapanBios.Decode(installedMajorVersion) * 100 + JapanBios.Decode(installedMinorVersion);
 
-                 return (installedVersion != newVersion);
+                 return (newVersion != installedVersion);
             }
             else
             {
