@@ -54,8 +54,7 @@ namespace Bios.Smbios
         {
             // Bit 0 lives in the first array byte, as the table stores the field little-endian; for
             // example bit 9 of an 8-byte array is bit 1 of byte 1.
-            int num = bitOrdinal / 8;
-            return GetBit(bitmap[num], bitOrdinal & 7);
+            return GetBit(bitmap[bitOrdinal / 8], bitOrdinal & 7);
         }
 
         /// <summary>

@@ -127,9 +127,8 @@ namespace Bios.Smbios
 
             // offset is the formatted-area Length, counted from the type byte.
             int start = _currentStructure + offset;
-            int byteLength = _rawData.Length;
             int end = start;
-            for (; end < byteLength; end++)
+            for (; end < _rawData.Length; end++)
             {
                 if (_rawData[end] == 0x00)
                 {

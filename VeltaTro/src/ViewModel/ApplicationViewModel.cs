@@ -172,7 +172,7 @@ namespace VeltaTro.ViewModel
             PageViewModel firstPage = biosPurposePage;
             // A non-null result means a single-capsule update. The first page then becomes the
             // firmware update message page instead of the purpose page.
-            _singleCapsuleUpdateMessage = (_bios.CheckIfSingleCapsuleUpdate(RT.ExternalFwDirectory));
+            _singleCapsuleUpdateMessage = _bios.CheckIfSingleCapsuleUpdate(RT.ExternalFwDirectory);
             var isSingleCapsuleUpdate = _singleCapsuleUpdateMessage != null;
             if (isSingleCapsuleUpdate)
             {
@@ -788,8 +788,7 @@ namespace VeltaTro.ViewModel
                 Message = message;
                 BehaviorAfterNoOrCancelClicked = behaviorAfterNoOrCancelClicked;
 
-                // The existing comment says why. The CancelCommand default branch reverses this by
-                // hiding the window again.
+                // The CancelCommand default branch reverses this by hiding the window again.
                 if (RT.IsSilent)
                 {
                     // 静默情况下，如果需要提示或确认，那么取消静默；

@@ -60,17 +60,17 @@ namespace BiosUpdateTool.BiosImpl.Japan
         {
             if (String.IsNullOrEmpty(ModelId))
             {
-                throw new FormatException($"The 'ModelId' attribute cannot be empty or null.");
+                throw new FormatException("The 'ModelId' attribute cannot be empty or null.");
             }
 
             if (String.IsNullOrEmpty(BiosImageName))
             {
-                throw new FormatException($"The 'BiosImageName' attribute cannot be empty or null.");
+                throw new FormatException("The 'BiosImageName' attribute cannot be empty or null.");
             }
 
             if (String.IsNullOrEmpty(EcImageName))
             {
-                throw new FormatException($"The 'EcImageName' attribute cannot be empty or null.");
+                throw new FormatException("The 'EcImageName' attribute cannot be empty or null.");
             }
 
             if (FriendlyNameOfBiosBuildId == null)
@@ -108,20 +108,20 @@ namespace BiosUpdateTool.BiosImpl.Japan
 
         public override string ToString()
         {
-            return String.Format($"ModelId: {{0}}, " +
-                                 $"BiosBuildId: {{1}}, " +
-                                 $"FriendlyNameOfBiosBuildId: {{2}}, " +
-                                 $"BiosImageName: {{3}}, " +
-                                 $"EcImageName: {{4}}, " +
-                                 $"EntryPointOfBiosImage: {{5}}, " +
-                                 $"EntryPointOfEcImage: {{6}}, " +
-                                 $"HasMrc: {{7}}, " +
-                                 $"NeedGenerateCapsuleHashAfterUpdating: {{8}}, " +
-                                 $"NeedSpecifyEcFdla: {{9}}, " +
-                                 $"SvpProbeMethod: {{10}}, " +
-                                 $"BiosUpdateOptionalArguments: {{11}}, " +
-                                 $"EcUpdateOptionalArguments: {{12}}",
-                                 ModelId, BiosBuildId, FriendlyNameOfBiosBuildId, BiosImageName, EcImageName, EntryPointOfBiosImage, EntryPointOfEcImage, HasMrc.ToString(), NeedGenerateCapsuleHashAfterUpdating.ToString(), NeedSpecifyEcFdla.ToString(), SvpProbeMethod.ToString(), BiosUpdateOptionalArguments, EcUpdateOptionalArguments);
+            return String.Format("ModelId: {0}, " +
+                                 "BiosBuildId: {1}, " +
+                                 "FriendlyNameOfBiosBuildId: {2}, " +
+                                 "BiosImageName: {3}, " +
+                                 "EcImageName: {4}, " +
+                                 "EntryPointOfBiosImage: {5}, " +
+                                 "EntryPointOfEcImage: {6}, " +
+                                 "HasMrc: {7}, " +
+                                 "NeedGenerateCapsuleHashAfterUpdating: {8}, " +
+                                 "NeedSpecifyEcFdla: {9}, " +
+                                 "SvpProbeMethod: {10}, " +
+                                 "BiosUpdateOptionalArguments: {11}, " +
+                                 "EcUpdateOptionalArguments: {12}",
+                                 ModelId, BiosBuildId, FriendlyNameOfBiosBuildId, BiosImageName, EcImageName, EntryPointOfBiosImage, EntryPointOfEcImage, HasMrc, NeedGenerateCapsuleHashAfterUpdating, NeedSpecifyEcFdla, SvpProbeMethod, BiosUpdateOptionalArguments, EcUpdateOptionalArguments);
         }
     }
 }

@@ -15,9 +15,9 @@ namespace VeltaTro.ViewModel.Pages
                 var needLowBatteryPopup = false;
 
                 var systemPowerStatus = new WindowsHelper.SystemPowerStatus();
-                var ret = WindowsHelper.Windows.GetSystemPowerStatus(ref systemPowerStatus);
+                var isPowerStatusRead = WindowsHelper.Windows.GetSystemPowerStatus(ref systemPowerStatus);
                 // If the power status cannot be read, it is treated as a low battery.
-                if (ret)
+                if (isPowerStatusRead)
                 {
                     // On AC power the charge level is ignored.
                     if (systemPowerStatus.ACLineStatus == WindowsHelper.Enums.Power.ACLineStatus.Online)
